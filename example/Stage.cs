@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Reflection;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -26,6 +27,11 @@ public static class Stage {
 
     static T Add<T>(string name, GameObject parent = null, bool active = true) where T : Component, new() {
         return Make(name, parent, active).AddComponent<T>();
+    }
+
+    // The scene sets [SerializeField] private fields too.
+    static void Set(object target, string field, object value) {
+        target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(target, value);
     }
 
     static BoxCollider2D Box(GameObject go, float width, float height, float offsetY) {
@@ -102,6 +108,14 @@ public static class Stage {
         logic.UIPanelResult = Add<Animator>("PanelResult", canvas, false).gameObject;
         logic.UICamera = Add<Camera>("UICamera").gameObject;
         Make("MainCamera", null, true, "MainCamera").AddComponent<Camera>();
+
+        ElbevelAdRewards adRewards = Add<ElbevelAdRewards>("AdRewards");
+        Set(adRewards, "unityAdGameId", "example-game");
+        Set(adRewards, "watchAdsButton", Make("WatchAdButton", canvas, false));
+        Set(adRewards, "rewardsConfirmPanel", Make("RewardsConfirmPanel", canvas, false));
+        Add<GameShare>("Share");
+        Set(logic, "shareRewardsGroup", Make("ShareRewards", canvas, false));
+        Set(logic, "shareRewardPerfab", Make("ShareReward", null, false));
 
         GameObject peach = Perfab("PeachEffect");
         peach.AddComponent<RectTransform>();

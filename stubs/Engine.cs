@@ -395,11 +395,9 @@ namespace UnityEngine {
                     .Where(c => c.gameObject != body.gameObject && !c.GetComponent<Rigidbody2D>())
                     .Where(c => c.min.x < box.max.x && c.max.x > box.min.x && c.max.y <= box.min.y + 0.001f && c.max.y >= box.min.y + move)
                     .OrderByDescending(c => c.max.y).FirstOrDefault();
-                if (ground) {
-                    move = ground.max.y - box.min.y;
-                    body.velocity.y = 0;
-                }
-                body.transform.position = body.transform.position + new Vector3(0, move, 0);
+                Vector3 p = body.transform.position;
+                body.transform.position = new Vector3(p.x, ground ? ground.max.y - box.offset.y + box.size.y * 0.5f : p.y + move, p.z);
+                if (ground) body.velocity.y = 0;
                 Collider2D before = body.contact;
                 body.contact = ground;
                 if (ground && ground != before) {

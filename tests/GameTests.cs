@@ -264,6 +264,48 @@ public class GameTests {
         Assert.Equal(new[] { 1, 1, 0 }, receivers.Select(r => r.count));
     }
 
+    [Fact]
+    public void TheWatchAdButtonShowsWhileAnAdIsReadyCheckedAfter1sThenEvery5s() {
+        Engine.Run(0.98f);
+        Assert.Null(GameObject.Find("WatchAdButton"));
+        Engine.Run(0.04f);
+        GameObject button = GameObject.Find("WatchAdButton");
+        button.SetActive(false);
+        Engine.Run(4.96f);
+        Assert.False(button.activeSelf);
+        Engine.Run(0.04f);
+        Assert.True(button.activeSelf);
+    }
+
+    [Fact]
+    public void WatchingAnAdLogsTheClickOpensTheConfirmPanelAndSavesTheReward() {
+        GameObject.Find("AdRewards").SendMessage("OnWatchAdButtonClick");
+        Assert.True(Played("Log Umeng event ClickAdRewardsButton"));
+        Assert.NotNull(GameObject.Find("RewardsConfirmPanel"));
+        Assert.True(ElbevelShare.IsNeedRewarded());
+    }
+
+    [Fact]
+    public void TheShareRewardShowsOnOneRoundStartOnly() {
+        RunUntilRunning();
+        ElbevelShare.SaveNeedReward(true);
+        logic.gameObject.SendMessage("RestartGame");
+        Engine.Run(0.1f);
+        Transform group = GameObject.Find("ShareRewards").transform;
+        Assert.Equal("ShareReward", group.Cast<Transform>().Single(reward => reward.gameObject.activeSelf).gameObject.name);
+        Assert.False(ElbevelShare.IsNeedRewarded());
+
+        logic.gameObject.SendMessage("RestartGame");
+        Engine.Run(0.1f);
+        Assert.Null(GameObject.Find("ShareRewards"));
+    }
+
+    [Fact]
+    public void ReviewOpensTheStorePage() {
+        GameObject.Find("Share").SendMessage("OnBtnReviewClick");
+        Assert.True(Played("OpenURL market://details?id=com.pole.monkey/"));
+    }
+
     static char Letter(Transform tile) {
         return "LMR_"[(int)tile.GetComponent<GroundTile>().type];
     }
