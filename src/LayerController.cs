@@ -277,8 +277,7 @@ public class LayerController : MonoBehaviour {
 
             int rate = Mathf.RoundToInt(gameBalance.rewardRate * 100);
 
-            // Because the test is <=, a rate of 0 still starts a run 1 time in 100.
-            if (r <= rate) {
+            if (r < rate) {
                 rewardCounter = UnityEngine.Random.Range(gameBalance.minReward, gameBalance.maxReward + 1);
             }
         }

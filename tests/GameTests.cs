@@ -169,6 +169,20 @@ public class GameTests {
     }
 
     [Fact]
+    public void ARewardRateOf0StartsNoRewardRun() {
+        FlatGround();
+        balance.rewardRate = 0;
+        balance.roadblockRate = 0;
+        layers.standardSpeed = 40;
+        RunUntilRunning();
+        for (int i = 0; i < 100; i++) {
+            Engine.Run(0.5f);
+            Assert.DoesNotContain(Children(layers.moveWithGroundLayers[0]), child => child.GetComponent<Reward>() != null);
+        }
+        Assert.True(layers.GetTileCounter() > 500);
+    }
+
+    [Fact]
     public void EnemiesGoOnMiddleTilesAndTakeAFormOrTheRound() {
         FlatGround();
         balance.rewardRate = 0;
