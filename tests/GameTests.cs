@@ -38,6 +38,11 @@ public class GameTests {
         return layer.transform.Cast<Transform>().OrderBy(child => child.position.x).ToList();
     }
 
+    // The land smoke moves into the same layer, so only rewards are picked out.
+    List<Transform> Rewards() {
+        return Children(layers.moveWithGroundLayers[0]).Where(child => child.GetComponent<Reward>() != null).ToList();
+    }
+
     // No pits and no level changes, so that the form runs until rewards and enemies reach it.
     void FlatGround() {
         layers.groundBlankPerfab.tag = "Ground";
@@ -147,7 +152,7 @@ public class GameTests {
         balance.roadblockRate = 0;
         RunUntilRunning();
         Transform reward = null;
-        RunUntil(() => (reward = Children(layers.moveWithGroundLayers[0]).FirstOrDefault()) != null);
+        RunUntil(() => (reward = Rewards().FirstOrDefault()) != null);
         RunUntil(() => logic.score == 1);
         Assert.True(Played("AudioSource RewardSound"));
         Assert.Null(reward.parent);
@@ -177,7 +182,7 @@ public class GameTests {
         RunUntilRunning();
         for (int i = 0; i < 100; i++) {
             Engine.Run(0.5f);
-            Assert.DoesNotContain(Children(layers.moveWithGroundLayers[0]), child => child.GetComponent<Reward>() != null);
+            Assert.Empty(Rewards());
         }
         Assert.True(layers.GetTileCounter() > 500);
     }
