@@ -44,7 +44,7 @@ public static class Program {
         string tiles = string.Concat(logic.GetComponent<LayerController>().gameLayer.transform.Cast<Transform>()
             .OrderBy(tile => tile.position.x).Select(tile => "LMR_"[(int)tile.GetComponent<GroundTile>().type]));
         string panels = string.Join(" ", new[] { "PanelMenu", "PanelResult", "WatchAdButton", "RewardsConfirmPanel", "ShareRewards" }
-            .Where(name => GameObject.Find(name)).Select(name => name + "(" + GameObject.Find(name).transform.childCount + ")"));
+            .Select(GameObject.Find).Where(panel => panel).Select(panel => panel.name + "(" + panel.transform.childCount + ")"));
         return string.Format(CultureInfo.InvariantCulture,
             "t={0:0.00} {1} distance={2} score={3} fill={4:0.00} form={5}{6} jumps={7} y={8:0.00} tiles={9} open=[{10}]",
             Time.time, logic.GetPause() ? "paused" : "running", logic.UILabDistance.text, logic.score, logic.UIProgressBarImage.fillAmount,

@@ -28,9 +28,11 @@ public class RecyclePool : MonoBehaviour {
     public GameObject ReuseObject(PoolType type, GameObject perfab) {
         string recycleTag = perfab.GetComponent<Recyclable>().recycleTag;
 
-        foreach (GameObject obj in GetPool(type)) {
+        List<GameObject> pool = GetPool(type);
+
+        foreach (GameObject obj in pool) {
             if (obj.GetComponent<Recyclable>().recycleTag == recycleTag) {
-                GetPool(type).Remove(obj);
+                pool.Remove(obj);
                 return obj;
             }
         }

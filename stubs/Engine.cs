@@ -86,12 +86,13 @@ namespace UnityEngine {
             Input.down.Clear();
         }
 
-        static List<MonoBehaviour> Behaviours() {
-            return objects.Where(o => o.activeInHierarchy).SelectMany(o => o.components.OfType<MonoBehaviour>()).ToList();
+        /// <summary>The components of type T on active objects.</summary>
+        internal static List<T> Active<T>() {
+            return objects.Where(o => o.activeInHierarchy).SelectMany(o => o.components.OfType<T>()).ToList();
         }
 
         static void StartPending() {
-            foreach (MonoBehaviour b in Behaviours().Where(b => !b.started)) {
+            foreach (MonoBehaviour b in Active<MonoBehaviour>().Where(b => !b.started)) {
                 b.started = true;
                 Call(b, "Start", null);
             }
@@ -100,7 +101,7 @@ namespace UnityEngine {
         /// <summary>Start for those not started yet, then the message, to active objects only.</summary>
         static void Each(string message) {
             StartPending();
-            foreach (MonoBehaviour b in Behaviours()) {
+            foreach (MonoBehaviour b in Active<MonoBehaviour>()) {
                 if (b.gameObject.activeInHierarchy) Call(b, message, null);
             }
         }
@@ -376,7 +377,7 @@ namespace UnityEngine {
         const float gravity = -9.81f;
 
         static List<BoxCollider2D> Colliders() {
-            return Engine.objects.Where(o => o.activeInHierarchy).SelectMany(o => o.components.OfType<BoxCollider2D>()).Where(c => c.enabled).ToList();
+            return Engine.Active<BoxCollider2D>().Where(c => c.enabled).ToList();
         }
 
         public static Collider2D[] OverlapAreaAll(Vector2 pointA, Vector2 pointB) {
@@ -387,7 +388,7 @@ namespace UnityEngine {
 
         internal static void Step() {
             List<BoxCollider2D> colliders = Colliders();
-            foreach (Rigidbody2D body in Engine.objects.Where(o => o.activeInHierarchy).SelectMany(o => o.components.OfType<Rigidbody2D>()).ToList()) {
+            foreach (Rigidbody2D body in Engine.Active<Rigidbody2D>()) {
                 BoxCollider2D box = body.GetComponent<BoxCollider2D>();
                 body.velocity.y += gravity * Time.fixedDeltaTime;
                 float move = body.velocity.y * Time.fixedDeltaTime;
