@@ -34,13 +34,15 @@ public class ElbevelAdRewards : MonoBehaviour {
 		Umeng.Analytics.Event(CLICK_EVENT_KEY);
 
 		ShowOptions showOptions = new ShowOptions();
-		// The callback runs for any result, so the confirm panel and the reward flag are set even
-		// when the ad is skipped or fails. The reward is given at the next OnGameStart.
+		// Only a finished ad sets the confirm panel and the reward flag. The reward is given at the
+		// next OnGameStart.
 		showOptions.resultCallback = (result) => {
 			Debug.Log(result.ToString());
-			rewardsConfirmPanel.SetActive(true);
+			if (result == ShowResult.Finished) {
+				rewardsConfirmPanel.SetActive(true);
 
-			ElbevelShare.SaveNeedReward(true);
+				ElbevelShare.SaveNeedReward(true);
+			}
 		};
 
 		Advertisement.Show(null, showOptions);

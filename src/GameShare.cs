@@ -6,6 +6,6 @@ public class GameShare : MonoBehaviour {
 	/// Opens the store page through the market URL scheme. This needs a store app to handle it.
 	/// </summary>
 	public void OnBtnReviewClick() {
-		Application.OpenURL("market://details?id=com.pole.monkey/");
+		Application.OpenURL("market://details?id=com.pole.monkey");
 	}
 }

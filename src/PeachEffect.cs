@@ -29,11 +29,11 @@ public class PeachEffect : MonoBehaviour {
 
         rectTransform.anchoredPosition = viewPointStart;
 
-        viewPoint = new Vector2((progressRect.anchorMax.x - progressRect.anchorMin.x) / 2,
-							  (progressRect.anchorMax.y - progressRect.anchorMin.y) / 2);
+        viewPoint = new Vector2((progressRect.anchorMax.x + progressRect.anchorMin.x) / 2,
+							  (progressRect.anchorMax.y + progressRect.anchorMin.y) / 2);
 
         targetAnchorPoint = new Vector3(
-           viewPoint.x * Screen.width, (1 - viewPoint.y) * Screen.height, 0);
+           viewPoint.x * Screen.width, viewPoint.y * Screen.height, 0);
 
 
 		// Scales against a 1024x768 reference, so at 2048x1536 the scale is (2, 2).

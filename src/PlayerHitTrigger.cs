@@ -49,9 +49,8 @@ public class PlayerHitTrigger : MonoBehaviour {
         triggered = true;
         lastTriggerTime = Time.time;
 
-        // The collider is turned off on the first hit and only turned on again in OnEnable, so a
-        // repeating trigger only fires again if something else re-enables its collider.
-        GetComponent<Collider2D>().enabled = false;
+        // A one-shot trigger turns its collider off until OnEnable; a repeating one keeps it on.
+        GetComponent<Collider2D>().enabled = triggerRepeat;
 
         other.gameObject.SendMessage("OnHit", gameObject, SendMessageOptions.DontRequireReceiver);
 

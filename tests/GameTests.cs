@@ -150,6 +150,9 @@ public class GameTests {
         FlatGround();
         balance.rewardRate = 1;
         balance.roadblockRate = 0;
+        RectTransform bar = logic.UIProgress.GetComponent<RectTransform>();
+        bar.anchorMin = new Vector2(0.5f, 0.8f);
+        bar.anchorMax = new Vector2(0.9f, 0.9f);
         RunUntilRunning();
         Transform reward = null;
         RunUntil(() => (reward = Rewards().FirstOrDefault()) != null);
@@ -162,8 +165,12 @@ public class GameTests {
         Assert.Same(logic.UIProgress.transform.parent, peach.transform.parent);
         float y = peach.GetComponent<RectTransform>().anchoredPosition.y;
         Engine.Run(0.1f);
-        Assert.InRange(peach.GetComponent<RectTransform>().anchoredPosition.y, y + 1, Screen.height * 0.95f);
-        Engine.Run(0.3f);
+        Assert.InRange(peach.GetComponent<RectTransform>().anchoredPosition.y, y + 1, Screen.height * 0.85f);
+        Engine.Run(0.26f);
+        Vector2 flown = peach.GetComponent<RectTransform>().anchoredPosition;
+        Assert.Equal(Screen.width * 0.7f, flown.x, Screen.width * 0.02f);
+        Assert.Equal(Screen.height * 0.85f, flown.y, Screen.height * 0.02f);
+        Engine.Run(0.04f);
         Assert.False(peach.gameObject.activeSelf);
 
         RunUntil(() => logic.currentPlayer.playerType == Player.PlayerType.Bird);
@@ -217,6 +224,19 @@ public class GameTests {
         Assert.False(logic.UIPanelResult.activeSelf);
         Engine.Run(0.02f);
         Assert.True(logic.UIPanelResult.activeSelf);
+    }
+
+    [Fact]
+    public void ARepeatingTriggerOnTheFormFiresAgainAfterEachInterval() {
+        RunUntilRunning();
+        GameObject spring = new GameObject("Spring");
+        spring.transform.position = logic.currentPlayer.transform.position;
+        spring.AddComponent<BoxCollider2D>().size = new Vector2(1, 1);
+        PlayerHitTrigger trigger = spring.AddComponent<PlayerHitTrigger>();
+        trigger.triggerSound = spring.AddComponent<AudioSource>();
+        trigger.triggerRepeat = true;
+        Engine.Run(3.1f);
+        Assert.Equal(3, Engine.played.Count(what => what == "AudioSource Spring"));
     }
 
     [Fact]
@@ -322,7 +342,7 @@ public class GameTests {
     [Fact]
     public void ReviewOpensTheStorePage() {
         GameObject.Find("Share").SendMessage("OnBtnReviewClick");
-        Assert.True(Played("OpenURL market://details?id=com.pole.monkey/"));
+        Assert.True(Played("OpenURL market://details?id=com.pole.monkey"));
     }
 
     static char Letter(Transform tile) {
