@@ -207,7 +207,7 @@ public class LayerController : MonoBehaviour {
             return;
         }
 
-        int minDistance = UnityEngine.Random.Range(gameBalance.minRoadblock, Mathf.RoundToInt(gameBalance.minRoadWidth * gameBalance.maxRoadWidthPercent) + 1);;
+        int minDistance = UnityEngine.Random.Range(gameBalance.minRoadblock, Mathf.RoundToInt(gameBalance.minRoadWidth * gameBalance.maxRoadWidthPercent) + 1);
 
         if (leftDistanceCounter < minDistance) {
             return;
@@ -324,8 +324,6 @@ public class LayerController : MonoBehaviour {
     }
 
     void ChangeLevel() {
-        int oldLevel = level;
-
         // The level moves by -maxLevelStep to +maxLevelStep, clamped to minLevel..maxLevel. Each
         // level is levelHeight units higher.
         int newLevelStep = UnityEngine.Random.Range(-gameBalance.maxLevelStep, gameBalance.maxLevelStep + 1);
