@@ -170,7 +170,7 @@ public class GameLogic : MonoBehaviour {
 
         int levelScore = upgradeScores[currentPlayerIndex];
 
-        float progress = (float)score / (float)levelScore;
+        float progress = (float)score / levelScore;
 
         UIProgressBarImage.fillAmount = progress;
     }
